@@ -310,7 +310,7 @@ namespace LanmeRia
 			if (!MCXStatus.isConnected())
 				return -1;
 			MCXStatus.LockRW();
-            TimerSec=(MCXStatus.ReadUInt32(1)*1000)+MCXStatus.ReadUInt32(5);
+            TimerSec=(MCXStatus.ReadUInt32(1)*1000)+MCXStatus.ReadUInt16(5);
             int offset = 7;
 			for (i=1; i<DI.Length; i++)
 				MCXStatus.WriteInt8(offset++, (sbyte)DI[i]);
@@ -481,6 +481,7 @@ namespace LanmeRia
 
 		public void WriteCom(string s)
 		{
+			new TEmulationIO_OnFile().WriteCom(s);
 		}
 
 		/// <summary>

@@ -1286,6 +1286,7 @@ namespace LanmeRia
 				
 			DisplayBuffer = new Bitmap((EmulationIO.DisplayData.GetUpperBound(1)+1)*XYScale,(EmulationIO.DisplayData.GetUpperBound(0)+1)*XYScale);
 			picDisplay.Paint+=new PaintEventHandler(this.picDisplay_Paint);
+			dataGridView1.MouseWheel+=new MouseEventHandler(this.dataGridView1_MouseWheel);
 
 			SetupIOtable();
 
@@ -2079,7 +2080,7 @@ namespace LanmeRia
 
 		private void btnUIKeys_Enter(object sender, EventArgs e)
 		{
-
+			btnUIKeys.FlatAppearance.BorderSize = 2;
 		}
 
 		private void btnUIKeys_Leave(object sender, EventArgs e)
