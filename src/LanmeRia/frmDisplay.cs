@@ -1139,7 +1139,7 @@ namespace LanmeRia
 			}
 
 			if (DisplayWidth < 128)
-				e.Graphics.DrawLine(System.Drawing.Pens.Red,DisplayWidth*2,0,DisplayWidth*2,picDisplay.Height);
+				e.Graphics.DrawLine(System.Drawing.Pens.Red,DisplayWidth*2-1,0,DisplayWidth*2-1,picDisplay.Height);
 		}
 
 		public static Bitmap AdjustBrightness(Bitmap Image, int Value)
