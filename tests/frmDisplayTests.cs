@@ -93,9 +93,21 @@ namespace LanmeRia.Tests
 		}
 
 		[Fact]
-		public void AUnitThatEndsByItselfIsReported()
+		public void AMissingOrEndedUnitIsReported()
 		{
 			f = Helpers.OpenDisplay();
+			string unit = Path.Combine(Application.StartupPath, "nvmdebugger.exe");
+			File.Move(unit, unit + ".away");
+			try
+			{
+				Assert.Equal(new[] { "Bios simulator not found" }, Helpers.AnswerMessageBoxes(() => C<Button>("btnRun").PerformClick()));
+				Assert.False(frmDisplay.EmulationOn);
+			}
+			finally
+			{
+				File.Move(unit + ".away", unit);
+			}
+
 			Run();
 			var shown = Helpers.AnswerMessageBoxes(() =>
 			{
