@@ -1,32 +1,23 @@
 /*
  * Stand-in for NVMDebugDLL (libNVMDebugDLL.so), the native library of the emulated unit, with
- * the calls that MCXSimulatorInterface makes on every start. Not the unit's library: it keeps
- * the callbacks it is given and answers the stand-in unit's BIOS version.
+ * the calls that MCXSimulatorInterface makes on every start. Not the unit's library: it calls
+ * none of the callbacks it is given and answers the stand-in unit's BIOS version.
  */
 #define BIOS_VERSION 312 /* shown as "bios 3.12" */
 
 typedef int (*status_callback)(int threadId, int appEvent);
 typedef void (*log_callback)(char *msg, short detail);
 
-static status_callback status;
-static log_callback logWrite;
-static int session;
-
 void Init(status_callback callback, int sessionId, unsigned char commOnly)
 {
-	status = callback;
-	session = sessionId;
 }
 
 void SetLog(log_callback callback, const char *logFile, short detailsLevel)
 {
-	logWrite = callback;
 }
 
 void Done(void)
 {
-	status = 0;
-	logWrite = 0;
 }
 
 int GetBiosVer(void)
