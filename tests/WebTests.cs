@@ -1,4 +1,6 @@
 using System;
+using System.Diagnostics;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
@@ -53,10 +55,27 @@ namespace LanmeRia.Tests
 		[Fact]
 		public void WebButtonOpensTheBrowserOrSaysWhy()
 		{
+			string bin = Path.GetFullPath("bin"), opened = Path.GetFullPath("opened.txt");
+			Directory.CreateDirectory(bin);
+			File.WriteAllText(Path.Combine(bin, "xdg-open"), "#!/bin/sh\necho \"$1\" > " + opened + "\n");
+			Process.Start("chmod", "+x " + Path.Combine(bin, "xdg-open")).WaitForExit();
+			string path = Environment.GetEnvironmentVariable("PATH");
 			display = Helpers.OpenDisplay("[Simulator]\nMCXWebPort=" + port + "\n");
 			Button web = Helpers.Get<Button>(display, "btnWeb");
 			Assert.True(web.Visible);
-			Assert.Equal(new[] { "Can not start the browser!" }, Helpers.AnswerMessageBoxes(() => web.PerformClick()));
+			try
+			{
+				Environment.SetEnvironmentVariable("PATH", bin + ":" + path);
+				Assert.Empty(Helpers.AnswerMessageBoxes(() => web.PerformClick()));
+				Assert.True(Helpers.WaitFor(() => File.Exists(opened) && File.ReadAllText(opened) == "http://127.0.0.1:" + port + "\n"));
+
+				Environment.SetEnvironmentVariable("PATH", Path.GetFullPath("."));
+				Assert.Equal(new[] { "Can not start the browser!" }, Helpers.AnswerMessageBoxes(() => web.PerformClick()));
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("PATH", path);
+			}
 
 			display.ini.SetINIInt("Simulator", "MCXWebPort", 0);
 			Assert.Equal(new[] { "MCXWeb not enabled!" }, Helpers.AnswerMessageBoxes(() => web.PerformClick()));

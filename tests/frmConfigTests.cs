@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Runtime.ExceptionServices;
 using System.Windows.Forms;
 using ValraNo;
 using Xunit;
@@ -21,8 +22,6 @@ namespace LanmeRia.Tests
 
 		public void Dispose()
 		{
-			if (f != null && !f.IsDisposed)
-				Helpers.Close(f);
 			Helpers.Close(display);
 		}
 
@@ -31,13 +30,35 @@ namespace LanmeRia.Tests
 			return Helpers.Get<T>(f, name);
 		}
 
-		frmConfig Open()
+		/// <summary>Clicks the tools button and, while its ShowDialog is open, runs the action on the dialog.</summary>
+		void Open(Action action)
 		{
-			f = new frmConfig();
-			f.SetupForm();
-			f.Show();
-			Helpers.Pump(100);
-			return f;
+			Exception failed = null;
+			System.Windows.Forms.Timer t = new System.Windows.Forms.Timer();
+			t.Interval = 50;
+			t.Tick += delegate
+			{
+				f = Application.OpenForms.OfType<frmConfig>().FirstOrDefault(x => x.Visible);
+				if (f == null)
+					return;
+				t.Stop();
+				try
+				{
+					action();
+				}
+				catch (Exception e)
+				{
+					failed = e;
+				}
+				if (f.Visible)
+					f.Close();
+			};
+			t.Start();
+			Helpers.Get<Button>(display, "btnConfig").PerformClick();
+			t.Dispose();
+			Assert.NotNull(f);
+			if (failed != null)
+				ExceptionDispatchInfo.Capture(failed).Throw();
 		}
 
 		[Fact]
@@ -47,26 +68,27 @@ namespace LanmeRia.Tests
 			Helpers.Get<Button>(display, "btnRun").PerformClick();
 			Process p = Helpers.Get<Process>(display, "p");
 			int pid = p.Id;
-			Open();
+			Assert.Empty(Helpers.AnswerMessageBoxes(() => Open(() =>
+			{
+				ComboBox device = C<ComboBox>("txtDevice");
+				Assert.Equal(new[] { "", "MCX06D", "MCX08M remote", "MCX15B" }, device.Items.Cast<string>());
+				Assert.Equal(1, device.SelectedIndex);
+				Assert.False(C<ComboBox>("txtUITarget").Enabled);
+				Assert.True(C<RadioButton>("chk256").Checked);
+				Assert.True(C<CheckBox>("chkWeb").Checked);
+				Assert.Equal(8081, C<NumericUpDown>("txtHTTPPort").Value);
 
-			ComboBox device = C<ComboBox>("txtDevice");
-			Assert.Equal(new[] { "", "MCX06D", "MCX08M remote", "MCX15B" }, device.Items.Cast<string>());
-			Assert.Equal(1, device.SelectedIndex);
-			Assert.False(C<ComboBox>("txtUITarget").Enabled);
-			Assert.True(C<RadioButton>("chk256").Checked);
-			Assert.True(C<CheckBox>("chkWeb").Checked);
-			Assert.Equal(8081, C<NumericUpDown>("txtHTTPPort").Value);
-
-			device.SelectedIndex = 2;
-			Assert.True(C<ComboBox>("txtUITarget").Enabled);
-			Assert.Equal(1, C<ComboBox>("txtUITarget").SelectedIndex);
-			Assert.True(C<RadioButton>("chk98").Checked);
-			Assert.True(C<CheckBox>("chkCCkbd").Checked);
-			C<CheckBox>("chkWeb").Checked = false;
-			C<TextBox>("txtSerialNumber").Text = "1234";
-			C<TextBox>("txtTitle").Text = "Unit 9";
-			C<ComboBox>("txtForceNodeID").SelectedIndex = 5;
-			C<Button>("btnOk").PerformClick();
+				device.SelectedIndex = 2;
+				Assert.True(C<ComboBox>("txtUITarget").Enabled);
+				Assert.Equal(1, C<ComboBox>("txtUITarget").SelectedIndex);
+				Assert.True(C<RadioButton>("chk98").Checked);
+				Assert.True(C<CheckBox>("chkCCkbd").Checked);
+				C<CheckBox>("chkWeb").Checked = false;
+				C<TextBox>("txtSerialNumber").Text = "1234";
+				C<TextBox>("txtTitle").Text = "Unit 9";
+				C<ComboBox>("txtForceNodeID").SelectedIndex = 5;
+				C<Button>("btnOk").PerformClick();
+			})));
 
 			TIniFile ini = new TIniFile();
 			ini.OpenFile(Path.Combine(dir, "Simulation_1.dat"));
@@ -84,30 +106,40 @@ namespace LanmeRia.Tests
 			Assert.True(frmDisplay.EmulationOn);
 			Assert.NotEqual(pid, p.Id);
 			Assert.Equal("MCX08M remote", Helpers.Get<Label>(display, "lblDevice").Text);
+
+			Button run = Helpers.Get<Button>(display, "btnRun");
+			run.Enabled = false; // as -debuggerui leaves it
+			run.Text = "(debug)";
+			pid = p.Id;
+			Assert.Equal(new[] { "Restart debugger to activate new options" }, Helpers.AnswerMessageBoxes(() => Open(() => C<Button>("btnOk").PerformClick())));
+			Assert.Equal(pid, p.Id);
 		}
 
 		[Fact]
 		public void DisplayTypesAreReadAndWrittenAndCancelChangesNothing()
 		{
 			display = Helpers.OpenDisplay("[Display]\nDisplayType=-1\nKey=UDXORL\n");
-			Open();
-			Assert.True(C<RadioButton>("chkNone").Checked);
-			Assert.False(C<CheckBox>("chkCCkbd").Checked);
-			Assert.False(C<NumericUpDown>("txtHTTPPort").Enabled);
-			C<CheckBox>("chkWeb").Checked = true;
-			Assert.Equal(8080, C<NumericUpDown>("txtHTTPPort").Value);
-			C<RadioButton>("chkLed").Checked = true;
-			C<TextBox>("txtTitle").Text = "changed";
 			string before = File.ReadAllText("Simulation_1.dat");
-			C<Button>("btnCancel").PerformClick();
-			f.Close();
+			Open(() =>
+			{
+				Assert.True(C<RadioButton>("chkNone").Checked);
+				Assert.False(C<CheckBox>("chkCCkbd").Checked);
+				Assert.False(C<NumericUpDown>("txtHTTPPort").Enabled);
+				C<CheckBox>("chkWeb").Checked = true;
+				Assert.Equal(8080, C<NumericUpDown>("txtHTTPPort").Value);
+				C<RadioButton>("chkLed").Checked = true;
+				C<TextBox>("txtTitle").Text = "changed";
+				C<Button>("btnCancel").PerformClick();
+			});
 			Assert.Equal(before, File.ReadAllText("Simulation_1.dat"));
 
-			Open();
-			C<RadioButton>("chkLcx").Checked = true;
-			C<CheckBox>("chkCCkbd").Checked = true;
-			C<CheckBox>("chkWeb").Checked = true;
-			C<Button>("btnOk").PerformClick();
+			Open(() =>
+			{
+				C<RadioButton>("chkLcx").Checked = true;
+				C<CheckBox>("chkCCkbd").Checked = true;
+				C<CheckBox>("chkWeb").Checked = true;
+				C<Button>("btnOk").PerformClick();
+			});
 			TIniFile ini = new TIniFile();
 			ini.OpenFile("Simulation_1.dat");
 			Assert.Equal(2, ini.GetINIInt("Display", "DisplayType"));
@@ -115,9 +147,11 @@ namespace LanmeRia.Tests
 			Assert.Equal(8080, ini.GetINIInt("Simulator", "MCXWebPort"));
 			Assert.Equal("", ini.GetINIString("Simulator", "Device"));
 
-			Open();
-			Assert.True(C<RadioButton>("chkLcx").Checked);
-			Assert.True(C<CheckBox>("chkCCkbd").Checked);
+			Open(() =>
+			{
+				Assert.True(C<RadioButton>("chkLcx").Checked);
+				Assert.True(C<CheckBox>("chkCCkbd").Checked);
+			});
 		}
 	}
 }

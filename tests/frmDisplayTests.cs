@@ -36,6 +36,24 @@ namespace LanmeRia.Tests
 			return ini;
 		}
 
+		static void SaveInputs(params int[] di)
+		{
+			TEmulationIO saved = new TEmulationIO();
+			saved.IOFile = "ioEmulator_1.dat";
+			foreach (int i in di)
+				saved.DI[i] = 1;
+			saved.WriteI_ToFile();
+		}
+
+		static void Click(DataGridView grid, int column, int row)
+		{
+			Rectangle r = grid.GetCellDisplayRectangle(column, row, false);
+			MouseEventArgs m = new MouseEventArgs(MouseButtons.Left, 1, r.X + r.Width / 2, r.Y + r.Height / 2, 0);
+			Helpers.Call(grid, "OnMouseDown", m);
+			Helpers.Call(grid, "OnMouseClick", m);
+			Helpers.Call(grid, "OnMouseUp", m);
+		}
+
 		void Run()
 		{
 			C<Button>("btnRun").PerformClick();
@@ -68,6 +86,7 @@ namespace LanmeRia.Tests
 		[Fact]
 		public void RunStartsTheUnitWhoseOutputsAreShownAndStopKillsIt()
 		{
+			SaveInputs(3, 12);
 			f = Helpers.OpenDisplay("[Simulator]\nDevice=mcx15b\nShowIO=1\n");
 			Run();
 			Process p = C<Process>("p");
@@ -80,7 +99,12 @@ namespace LanmeRia.Tests
 			Assert.True(Helpers.WaitFor(() => C<CheckBox>("chkDO2").Checked && C<TextBox>("txtAO2").Text == "55" && C<Label>("lblTime").Text != "0:00:00.0"));
 			Assert.Matches(@"^0:00:0\d\.\d$", C<Label>("lblTime").Text);
 			DataGridView grid = C<DataGridView>("dataGridView1");
-			Assert.Equal(1, grid.Rows[1].Cells[2].Value);
+			foreach (int row in new[] { 1, 2, 11 })
+			{
+				Assert.Equal(true, grid.Rows[row].Cells[1].FormattedValue);
+				Assert.Equal(true, grid.Rows[row].Cells[2].FormattedValue);
+			}
+			Assert.Equal(false, grid.Rows[0].Cells[2].FormattedValue);
 			Assert.Equal(55, grid.Rows[1].Cells[4].Value);
 			Assert.Equal(Color.White, grid.Rows[0].Cells[3].Style.BackColor);
 			Assert.Equal(Color.LightSalmon, grid.Rows[1].Cells[3].Style.BackColor); // AI2Type has no 0
@@ -121,12 +145,17 @@ namespace LanmeRia.Tests
 		[Fact]
 		public void TableAndFieldsSetTheInputsInTheBlock()
 		{
+			SaveInputs(3);
 			f = Helpers.OpenDisplay("[Simulator]\nShowIO=1\nRealInputs=1\n");
 			Assert.True(f.EmulationIO.RealInputs);
 			DataGridView grid = C<DataGridView>("dataGridView1");
+			Helpers.Pump(300);
 
-			grid.Rows[2].Cells[1].Value = true;
-			Helpers.Call(f, "dataGridView1_CellContentClick", grid, new DataGridViewCellEventArgs(1, 2));
+			Click(grid, 1, 2);
+			Assert.Equal(0, f.EmulationIO.DI[3]);
+			Assert.False(C<CheckBox>("chkDI3").Checked);
+			Helpers.Pump(300);
+			Click(grid, 1, 2);
 			Assert.True(C<CheckBox>("chkDI3").Checked);
 
 			grid.CurrentCell = grid.Rows[1].Cells[3];
@@ -298,16 +327,20 @@ namespace LanmeRia.Tests
 			com.Checked = true;
 			Assert.True(input.Visible);
 
-			for (int i = 1; i <= 11; i++)
+			for (int i = 1; i <= 10; i++)
 			{
 				input.Text = "line" + i;
 				Helpers.Call(input, "OnKeyPress", new KeyPressEventArgs('\r'));
 			}
+			input.SelectedIndex = 9; // the oldest line, recalled from the history
+			Helpers.Call(input, "OnKeyPress", new KeyPressEventArgs('\r'));
 			Assert.Equal("", input.Text);
 			Assert.Equal(10, input.Items.Count);
-			Assert.Equal("line11", input.Items[0]);
+			Assert.Equal("line1", input.Items[0]);
+			Assert.Equal("line10", input.Items[1]);
 			Assert.StartsWith("boot\nline1\r\nline2\r\n", File.ReadAllText("comEmulator.dat"));
-			Assert.True(Helpers.WaitFor(() => C<TextBox>("txtConsoleR").Text.EndsWith("line11\r\r\n")));
+			Assert.EndsWith("line10\r\nline1\r\n", File.ReadAllText("comEmulator.dat"));
+			Assert.True(Helpers.WaitFor(() => C<TextBox>("txtConsoleR").Text.EndsWith("line1\r\r\n")));
 		}
 
 		[Fact]
@@ -319,8 +352,10 @@ namespace LanmeRia.Tests
 			Assert.False(grid.Visible);
 			int width = f.Width;
 			plus.Checked = true;
+			Helpers.Pump(100);
 			Assert.True(grid.Visible);
 			Assert.True(f.Width > width);
+			Assert.Equal(f.ClientSize.Width - 10, grid.Right);
 			Assert.Equal(1, Ini().GetINIInt("Simulator", "ShowIO"));
 			plus.Checked = false;
 			Assert.False(grid.Visible);

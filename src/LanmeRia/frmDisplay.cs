@@ -1502,8 +1502,8 @@ namespace LanmeRia
 			int rows=dataGridView1.Rows.Count;
 			for (int i=1;i<=rows;i++)
 			{
-				dataGridView1.Rows[i-1].Cells[1].Value = EmulationIO.DI[i];
-				dataGridView1.Rows[i-1].Cells[2].Value = EmulationIO.DO[i];
+				dataGridView1.Rows[i-1].Cells[1].Value = !(EmulationIO.DI[i]==0);
+				dataGridView1.Rows[i-1].Cells[2].Value = !(EmulationIO.DO[i]==0);
 				dataGridView1.Rows[i-1].Cells[3].Value = EmulationIO.AI[i];
 				dataGridView1.Rows[i-1].Cells[4].Value = EmulationIO.AO[i];
 				if (EmulationIO.AITypeInvalid[i])
@@ -1541,11 +1541,12 @@ namespace LanmeRia
 		{
 			if (e.KeyChar=='\r')
 			{		
+				string line=txtConsoleW.Text;
 				if (txtConsoleW.Items.Count>=10)
 					txtConsoleW.Items.RemoveAt(txtConsoleW.Items.Count-1);
 
-				txtConsoleW.Items.Insert(0,txtConsoleW.Text);
-				EmulationIO.WriteCom(txtConsoleW.Text+"\r\n");
+				txtConsoleW.Items.Insert(0,line);
+				EmulationIO.WriteCom(line+"\r\n");
 				txtConsoleW.Text="";
 			}
 		}
@@ -1721,7 +1722,7 @@ namespace LanmeRia
 		{
 			if (EmulationOn && tmrRefresh.Enabled)
 			{
-				if (btnRun.Enabled)
+				if (btnRun.Text!="(debug)")
 				{
 					StartStopEmulation("");
 					StartStopEmulation("");
@@ -1816,7 +1817,10 @@ namespace LanmeRia
 			int x = txtConsoleR.Left;
 			dataGridView1.Visible=chkShowIO.Checked;
 			if (dataGridView1.Visible)
+			{
+				dataGridView1.Left=ClientSize.Width-dataGridView1.Width-10;
 				txtConsoleR.Width=dataGridView1.Left-txtConsoleR.Left-x;
+			}
 			else
 				txtConsoleR.Width=ClientSize.Width-txtConsoleR.Left-x;
 
@@ -2003,7 +2007,16 @@ namespace LanmeRia
 				int iPort = ini.GetINIInt("Simulator","MCXWebPort",0);
 
 				if (iPort != 0)
-					System.Diagnostics.Process.Start("http://127.0.0.1:"+iPort);
+				{
+					try
+					{
+						System.Diagnostics.Process.Start("http://127.0.0.1:"+iPort);
+					}
+					catch
+					{
+						System.Diagnostics.Process.Start("xdg-open","http://127.0.0.1:"+iPort);
+					}
+				}
 				else
 					MessageBox.Show("MCXWeb not enabled!","MCXSimulator", MessageBoxButtons.OK, MessageBoxIcon.Error);
 			}
