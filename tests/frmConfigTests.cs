@@ -34,6 +34,7 @@ namespace LanmeRia.Tests
 		void Open(Action action)
 		{
 			Exception failed = null;
+			f = null;
 			System.Windows.Forms.Timer t = new System.Windows.Forms.Timer();
 			t.Interval = 50;
 			t.Tick += delegate
