@@ -65,7 +65,7 @@ static void shm_path(char *out, size_t len, const char *name, const char *suffix
 			*p = '_';
 }
 
-handle *CreateFileMapping(uint32_t hFile, void *attributes, int protect, int sizeHigh, int sizeLow, const char *name)
+handle *CreateFileMapping(void *hFile, void *attributes, int protect, int sizeHigh, int sizeLow, const char *name)
 {
 	char path[600];
 	struct stat st;

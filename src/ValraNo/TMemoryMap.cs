@@ -11,7 +11,7 @@ namespace ValraNo
 		
 		[DllImport("kernel32", SetLastError=true, CharSet=CharSet.Auto)]
 		private static extern IntPtr CreateFileMapping(
-										uint hFile,    // handle to file
+										IntPtr hFile,    // handle to file
 										IntPtr lpAttributes,
 										int flProtect,
 										int dwMaximumSizeLow,
@@ -71,7 +71,7 @@ namespace ValraNo
 			Mutex.Create(cName+"_mutex", false);
 			LockRW();
 			
-			hMapObject = CreateFileMapping(0xFFFFFFFF, IntPtr.Zero, 0x04, 0, iSize, cName);
+			hMapObject = CreateFileMapping(new IntPtr(-1), IntPtr.Zero, 0x04, 0, iSize, cName);
 			
 			if (hMapObject != IntPtr.Zero)
 			{
@@ -280,6 +280,7 @@ namespace ValraNo
 			    if (handleValue != null) 
 			    { 
 				CloseHandle(handleValue.DangerousGetHandle());
+				handleValue.SetHandleAsInvalid();
 				handleValue=null;
 			    }
 		}
