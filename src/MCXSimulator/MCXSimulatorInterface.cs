@@ -241,13 +241,13 @@ namespace MCXSimulator
 
         public virtual int InvokeGetMaxWatchpoints()
         {
-            int iRet = GetMaxBreakpoints();
+            int iRet = GetMaxWatchpoints();
             return iRet;
         }
 
         public virtual bool InvokeClearAllWatchpoints()
         {
-            ClearAllBreakpoints();
+            ClearAllWatchpoints();
             return true;
         }
 
