@@ -201,5 +201,23 @@ namespace LanmeRia.Tests
 			Assert.Equal(1, missing.WriteI_ToFile());
 			Assert.Equal(length, new FileInfo("ioEmulator_2.dat").Length);
 		}
+
+		[Fact]
+		public void DllModeShutsTheLibraryDownAndSavesTheInputs()
+		{
+			TEmulationIO io = new TEmulationIO();
+			io.UseDll = true;
+			io.IOFile = "ioEmulator_1.dat";
+			io.Init();
+			Assert.Equal(312, io.GetBiosVer());
+			Assert.True(io.Connect(name, false));
+			io.AI[1] = 42;
+			io.Disconnect();
+
+			TEmulationIO back = new TEmulationIO();
+			back.IOFile = "ioEmulator_1.dat";
+			back.ReadI_FromFile();
+			Assert.Equal(42, back.AI[1]);
+		}
 	}
 }

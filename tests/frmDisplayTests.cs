@@ -166,6 +166,9 @@ namespace LanmeRia.Tests
 			Helpers.Call(grid, "OnMouseWheel", new MouseEventArgs(MouseButtons.None, 0, 0, 0, 240));
 			Assert.Equal(79, f.EmulationIO.AI[2]);
 			Assert.Equal(79, C<NumericUpDown>("txtAI2").Value);
+			grid.Rows[1].Cells[3].Value = "abc";
+			grid.CurrentCell = grid.Rows[2].Cells[3];
+			Assert.Equal(79, f.EmulationIO.AI[2]);
 
 			C<CheckBox>("chkDI8").Checked = true;
 			C<NumericUpDown>("txtAI4").Value = -12;
@@ -201,9 +204,12 @@ namespace LanmeRia.Tests
 				Assert.Equal(c.visible ? Color.DodgerBlue : Color.DarkGray, C<Button>("btnUIKeys").FlatAppearance.BorderColor);
 
 				Control screen = c.visible ? (Control)display : C<PictureBox>("picLedMCX06");
+				Image drawn = C<Image>("DisplayBuffer");
 				using (Bitmap b = new Bitmap(screen.Width, screen.Height))
 				{
 					screen.DrawToBitmap(b, new Rectangle(0, 0, b.Width, b.Height));
+					if (c.visible)
+						Assert.Throws<ArgumentException>(() => drawn.Width); // replaced and freed
 					if (c.w == 98)
 						Assert.Equal(Color.Red.ToArgb(), b.GetPixel(195, 60).ToArgb());
 					if (c.ini.Contains("DisplayType=-1"))

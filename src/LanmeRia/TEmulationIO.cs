@@ -162,8 +162,9 @@ namespace LanmeRia
 
         /// <summary>
         /// Saves the inputs to IOFile before clearing bit 1 of byte 0 (mask 0xfd), which lets
-        /// another session connect. In shared-memory mode it returns at once if the block is not
-        /// connected, so a second call does nothing.
+        /// another session connect; in DLL mode it shuts the library down and saves the inputs
+        /// only. In shared-memory mode it returns at once if the block is not connected, so a
+        /// second call does nothing.
         /// </summary>
         public void Disconnect()
 		{
@@ -179,6 +180,8 @@ namespace LanmeRia
                 }
             }
             WriteI_ToFile();
+            if (UseDll)
+                return;
 			MCXStatus.LockRW();
             MCXStatus.WriteUInt8(0, (byte)(MCXStatus.ReadUInt8(0) & 0xfd));
 			MCXStatus.UnLock();

@@ -382,9 +382,9 @@ namespace LanmeRia
         {
             long kStatus = kbkStatus;
             if (pressed)
-                kbkStatus |= (uint)(1 << k);
+                kbkStatus |= (1L << k);
             else
-                kbkStatus &= ~(1 << k);
+                kbkStatus &= ~(1L << k);
             if (kStatus != kbkStatus)
             {
                 try

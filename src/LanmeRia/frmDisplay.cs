@@ -1134,7 +1134,10 @@ namespace LanmeRia
 			}
 			if (DisplayBuffer != null)
 			{
+				g.Dispose();
+				Image drawn = DisplayBuffer;
 				DisplayBuffer = AdjustBrightness((Bitmap)DisplayBuffer, EmulationIO.Brightness);
+				drawn.Dispose();
 				e.Graphics.DrawImage(DisplayBuffer,0,0, DisplayBuffer.Size.Width, DisplayBuffer.Size.Height);
 			}
 
@@ -1899,6 +1902,7 @@ namespace LanmeRia
 			}
 			if (DisplayBuffer != null)
 			{
+				g.Dispose();
 				e.Graphics.DrawImage(DisplayBuffer,0,0, DisplayBuffer.Size.Width, DisplayBuffer.Size.Height);
 			}
 		}
@@ -1925,7 +1929,10 @@ namespace LanmeRia
 		{
 			if (e.ColumnIndex==3)
 			{
-				EmulationIO.AI[e.RowIndex+1] = (int)Decimal.Parse((string)dataGridView1.Rows[e.RowIndex].Cells[e.ColumnIndex].EditedFormattedValue);
+				decimal value;
+				if (!Decimal.TryParse((string)dataGridView1.Rows[e.RowIndex].Cells[e.ColumnIndex].EditedFormattedValue, out value))
+					return;
+				EmulationIO.AI[e.RowIndex+1] = (int)value;
 
 				try
 				{

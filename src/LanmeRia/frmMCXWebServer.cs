@@ -30,9 +30,9 @@ namespace LanmeRia
 
         public static void StopWebLog()
         {
+            frm.tmrRefresh.Enabled = false;
             if (frm.sk != null)
             {
-                frm.tmrRefresh.Enabled = false;
                 frm.sk.Close();
                 frm.sk = null;
             }
@@ -74,6 +74,7 @@ namespace LanmeRia
             }
             catch
             {
+                sk.Close();
                 sk = null;
                 return;
             }
