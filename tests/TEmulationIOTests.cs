@@ -203,7 +203,7 @@ namespace LanmeRia.Tests
 		}
 
 		[Fact]
-		public void DllModeShutsTheLibraryDownAndSavesTheInputs()
+		public void DllModeLeavesTheBlockAloneAndSavesTheInputs()
 		{
 			TEmulationIO io = new TEmulationIO();
 			io.UseDll = true;
@@ -212,6 +212,10 @@ namespace LanmeRia.Tests
 			Assert.Equal(312, io.GetBiosVer());
 			Assert.True(io.Connect(name, false));
 			io.AI[1] = 42;
+			Assert.Equal(-1, io.WriteI());
+			io.ReadO();
+			io.ReadDisplay();
+			io.Pressed(1, true);
 			io.Disconnect();
 
 			TEmulationIO back = new TEmulationIO();

@@ -265,7 +265,7 @@ namespace LanmeRia
         public void ReadO()
         {
 			int i;
-			if (!MCXStatus.isConnected())
+			if (MCXStatus == null || !MCXStatus.isConnected())
 				return;
 			MCXStatus.LockRW();
             TimerSec=(MCXStatus.ReadUInt32(1)*1000)+MCXStatus.ReadUInt16(5);
@@ -310,7 +310,7 @@ namespace LanmeRia
 		public int WriteI()
 		{
 			int i;
-			if (!MCXStatus.isConnected())
+			if (MCXStatus == null || !MCXStatus.isConnected())
 				return -1;
 			MCXStatus.LockRW();
             TimerSec=(MCXStatus.ReadUInt32(1)*1000)+MCXStatus.ReadUInt16(5);
@@ -495,7 +495,7 @@ namespace LanmeRia
 		public void ReadDisplay()
 		{
 			int i, j;
-			if (!MCXStatus.isConnected())
+			if (MCXStatus == null || !MCXStatus.isConnected())
 				return;
 			MCXStatus.LockRW();
 			int offset = 811;
@@ -530,7 +530,7 @@ namespace LanmeRia
 			if (oldkbdstatus!=kbdStatus)
 			{
 				int offset;
-				if (!MCXStatus.isConnected())
+				if (MCXStatus == null || !MCXStatus.isConnected())
 					return;
 				MCXStatus.LockRW();
 				offset = 33579;
