@@ -39,7 +39,7 @@ namespace LanmeRia
 
         public bool[,] DisplayData = new bool[64, 128];
 
-        private long kbkStatus = 0;
+        private long kbdStatus = 0;
 
         private TCheckUpdateFile CheckUpdateDisplayFile = new TCheckUpdateFile();
 
@@ -82,7 +82,7 @@ namespace LanmeRia
                     string s;
                     while ((s = sr.ReadLine()) != null)
                     {
-                        if ((s.StartsWith("IO ")))
+                        if (s.StartsWith("IO "))
                         {
                             s = s.Remove(0, 3);
                             s = "TR " + s + "\r\n";
@@ -97,7 +97,7 @@ namespace LanmeRia
                     }
                 }
             }
-            catch (System.Exception ex)
+            catch (System.Exception)
             {
             }
 
@@ -115,7 +115,7 @@ namespace LanmeRia
                     string s;
                     while ((s = sr.ReadLine()) != null)
                     {
-                        if ((s.StartsWith("IO ")))
+                        if (s.StartsWith("IO "))
                         {
                             s = s.Remove(0, 3);
 
@@ -134,9 +134,9 @@ namespace LanmeRia
                             for (;
                                 (!s.StartsWith("|"));
                                 s = s.Remove(0, 1))
-                                if ((s.Substring(0, 1) == "0"))
+                                if (s.Substring(0, 1) == "0")
                                     DI[i++] = 0;
-                                else if ((s.Substring(0, 1) == "1"))
+                                else if (s.Substring(0, 1) == "1")
                                     DI[i++] = 1;
 
                             // Saltar |
@@ -161,7 +161,7 @@ namespace LanmeRia
                     }
                 }
             }
-            catch (System.Exception ex)
+            catch (System.Exception)
             {
             }
 
@@ -169,7 +169,7 @@ namespace LanmeRia
 
         public void ReadO()
         {
-            if ((this.CheckUpdateIOFile.HaveBeenChanged()))
+            if (this.CheckUpdateIOFile.HaveBeenChanged())
             {
                 try
                 {
@@ -181,7 +181,7 @@ namespace LanmeRia
                         string s;
                         while ((s = sr.ReadLine()) != null)
                         {
-                            if ((s.StartsWith("IO ")))
+                            if (s.StartsWith("IO "))
                             {
                                 s = s.Remove(0, 3);
                                 // Obtener la fecha
@@ -222,9 +222,9 @@ namespace LanmeRia
                                 for (;
                                     (!s.StartsWith("|"));
                                     s = s.Remove(0, 1))
-                                    if ((s.Substring(0, 1) == "0"))
+                                    if (s.Substring(0, 1) == "0")
                                         this.DO[i++] = 0;
-                                    else if ((s.Substring(0, 1) == "1"))
+                                    else if (s.Substring(0, 1) == "1")
                                         this.DO[i++] = 1;
 
                                 // Saltar |
@@ -250,7 +250,7 @@ namespace LanmeRia
                     }
 
                 }
-                catch (System.Exception ex)
+                catch (System.Exception)
                 {
                 }
             }
@@ -320,7 +320,7 @@ namespace LanmeRia
                     fs.Close();
                 }
             }
-            catch (System.Exception ex)
+            catch (System.Exception)
             {
                 return -1;
             }
@@ -342,14 +342,14 @@ namespace LanmeRia
                     fs.Close();
                 }
             }
-            catch (System.Exception ex)
+            catch (System.Exception)
             {
             }
         }
 
         public void ReadDisplay()
         {
-            if ((this.CheckUpdateDisplayFile.HaveBeenChanged()))
+            if (this.CheckUpdateDisplayFile.HaveBeenChanged())
             {
                 try
                 {
@@ -367,12 +367,12 @@ namespace LanmeRia
                         line = lines[i++];
                         for (j = 0; j < 128; j++)
                         {
-                            this.DisplayData[numberRow, j] = (((j < line.Length && line[j] =='*') ? 1 : 0) == 1);
+                            this.DisplayData[numberRow, j] = j < line.Length && line[j] == '*';
                         }
                         numberRow++;
                     }
                 }
-                catch (System.Exception ex)
+                catch (System.Exception)
                 {
                 }
             }
@@ -380,12 +380,12 @@ namespace LanmeRia
 
         public void Pressed(Byte k, bool pressed)
         {
-            long kStatus = kbkStatus;
+            long kStatus = kbdStatus;
             if (pressed)
-                kbkStatus |= (1L << k);
+                kbdStatus |= (1L << k);
             else
-                kbkStatus &= ~(1L << k);
-            if (kStatus != kbkStatus)
+                kbdStatus &= ~(1L << k);
+            if (kStatus != kbdStatus)
             {
                 try
                 {
@@ -402,7 +402,7 @@ namespace LanmeRia
                         {
                             fs.WriteByte((Byte)cDate[i]);
                         }
-                        cDate = kbkStatus.ToString("+0000000000;-0000000000");
+                        cDate = kbdStatus.ToString("+0000000000;-0000000000");
                         for (int i = 0; i < cDate.Length; i++)
                         {
                             fs.WriteByte((Byte)cDate[i]);
@@ -415,7 +415,7 @@ namespace LanmeRia
                         fs.Close();
                     }
                 }
-                catch (System.Exception ex)
+                catch (System.Exception)
                 {
                 }
             }
