@@ -213,7 +213,7 @@ namespace ValraNo
 		
 		public void WriteUInt16(int iAddr, int iVal)
 		{
-			WriteInt16(iAddr, (short)iVal);
+			WriteInt16(iAddr, iVal);
 		}
 		
 		public void WriteUInt8(int iAddr, int iVal)
@@ -250,10 +250,10 @@ namespace ValraNo
 			if ((cName == null) || (cName.Length == 0))
 			    {
 				throw new System.ArgumentNullException("nameValue");
-			    };
+			    }
 
 			Free();
-			handleValue = CreateMutex((IntPtr)0, (bool)iLock, cName);
+			handleValue = CreateMutex(IntPtr.Zero, iLock, cName);
 			if(handleValue.IsInvalid)
 				Marshal.ThrowExceptionForHR(System.Runtime.InteropServices.Marshal.GetHRForLastWin32Error());
 		}
@@ -295,11 +295,11 @@ namespace ValraNo
 		
 		public void SetFileName(string cFileName)
 		{
-			FileInfo jactFile = new FileInfo(cFileName);
+			FileInfo fileInfo = new FileInfo(cFileName);
 			FileHaveBeenChanged = true;
 			
-			this.Path = jactFile.DirectoryName;
-			this.Filter = jactFile.Name;
+			this.Path = fileInfo.DirectoryName;
+			this.Filter = fileInfo.Name;
 			this.NotifyFilter = NotifyFilters.LastWrite;
 			this.Changed += new FileSystemEventHandler(OnChanged);
 			this.EnableRaisingEvents = true;
