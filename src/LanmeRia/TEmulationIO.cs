@@ -153,7 +153,7 @@ namespace LanmeRia
                     return false;
                 }
                 // Marks the block as taken, so a later Connect without force is refused.
-                MCXStatus.WriteUInt8(0, (byte)(MCXStatus.ReadUInt8(0) | 2));
+                MCXStatus.WriteUInt8(0, MCXStatus.ReadUInt8(0) | 2);
     			MCXStatus.UnLock();
             }
             ReadI_FromFile();
@@ -183,7 +183,7 @@ namespace LanmeRia
             if (UseDll)
                 return;
 			MCXStatus.LockRW();
-            MCXStatus.WriteUInt8(0, (byte)(MCXStatus.ReadUInt8(0) & 0xfd));
+            MCXStatus.WriteUInt8(0, MCXStatus.ReadUInt8(0) & 0xfd);
 			MCXStatus.UnLock();
             MCXStatus.Free();
         }
@@ -226,10 +226,10 @@ namespace LanmeRia
                             while ((line.StartsWith("|") == false))
                             {
                                 if (line.Substring(0, 1) == "0")
-                                    DI[i++] = (byte)0;
+                                    DI[i++] = 0;
                                 else
                                 if (line.Substring(0, 1) == "1")
-                                    DI[i++] = (byte)1;
+                                    DI[i++] = 1;
                                 line = line.Remove(0, 1);
                             }
                             line = line.Remove(0, 1);
@@ -316,7 +316,7 @@ namespace LanmeRia
             TimerSec=(MCXStatus.ReadUInt32(1)*1000)+MCXStatus.ReadUInt16(5);
             int offset = 7;
 			for (i=1; i<DI.Length; i++)
-				MCXStatus.WriteInt8(offset++, (sbyte)DI[i]);
+				MCXStatus.WriteInt8(offset++, DI[i]);
 			offset = 71;
 			for (i=1; i<AI.Length; i++)
 			{
@@ -507,7 +507,7 @@ namespace LanmeRia
             else
                 Buzzer=false;
             for (i=0; i<Led.Length; i++)
-				Led[i]=(MCXStatus.ReadInt8(807+i)==0)?false:true;
+				Led[i]=MCXStatus.ReadInt8(807+i)!=0;
      		kbdLeds=MCXStatus.ReadInt32(33583);
             Brightness = MCXStatus.ReadInt8(33608);        
 			MCXStatus.UnLock();
