@@ -113,7 +113,6 @@ namespace MCXSimulator
         public MCXSimulatorInterface(int SessionID, DllLogWriteHandler LogFn, bool bCommOnly)
         {
             m_del = new CallbackDelegateUpdateAppStatus(this.UpdateAppStatus);
-            m_log = null;
             m_log = new CallbackDelegateLogWrite(this.LogWriteFn);
             LogWriteHandler+= LogFn;
 
@@ -179,19 +178,12 @@ namespace MCXSimulator
         
         public virtual bool InvokeSetBreakpoint(int index, int Task, long romAddress)
         {
-            bool bRet;
-            int iRet = SetBreakpoint(index, Task, (int)romAddress);
-            if (iRet == 0)
-                bRet = true; 
-            else            
-                bRet = false;
-            return bRet;
+            return SetBreakpoint(index, Task, (int)romAddress) == 0;
         }
 
         public virtual int InvokeGetMaxBreakpoints()
         {
-            int iRet = GetMaxBreakpoints();
-            return iRet;
+            return GetMaxBreakpoints();
         }
 
         public virtual bool InvokeClearAllBreakpoints()
@@ -202,14 +194,12 @@ namespace MCXSimulator
 
         public virtual AppStatusEvent InvokeGetAppStatus()
         {
-            AppStatusEvent eRet = (AppStatusEvent)GetAppStatus();
-            return eRet;
+            return (AppStatusEvent)GetAppStatus();
         }
 
         public virtual int InvokeGetAppPC()
         {
-            int iRet = GetAppPC();
-            return iRet;
+            return GetAppPC();
         }
 
         public virtual bool InvokeReadMemory(MemoryType memType, int address, int len, [Out] byte[] retBuff)
@@ -219,14 +209,7 @@ namespace MCXSimulator
 
         public virtual bool InvokeWriteMemory(MemoryType memType, int address, int len, byte[] writeBuff)
         {
-            int iRet;
-            bool bRet = false;
-            iRet = WriteMemory((int)memType,address, len, writeBuff);
-            if (iRet != 0)
-                bRet = false;
-            else
-                bRet = true;
-            return bRet;
+            return WriteMemory((int)memType,address, len, writeBuff) == 0;
         }        
 
         public virtual bool InvokeRun(RunMode runMode, int romAddress, int len)
@@ -241,8 +224,7 @@ namespace MCXSimulator
 
         public virtual int InvokeGetMaxWatchpoints()
         {
-            int iRet = GetMaxWatchpoints();
-            return iRet;
+            return GetMaxWatchpoints();
         }
 
         public virtual bool InvokeClearAllWatchpoints()
@@ -253,11 +235,9 @@ namespace MCXSimulator
 
         public virtual int InvokeGetBacktrace(out int[] pc, out int[] sf)
         {
-            int iRet;
             pc = new int[100];
             sf = new int[100];
-            iRet=GetBacktrace(pc.Length, pc, sf);
-            return iRet;
+            return GetBacktrace(pc.Length, pc, sf);
         }
 
         public virtual bool InvokeReadBacktraceStack(MemoryType memType, int address, int len, [Out] byte[] retBuff, [Out] int sp0)
@@ -301,9 +281,7 @@ namespace MCXSimulator
         {
             OutputBuffer = new int[NSamples * VarID.Length];
 
-            int iRet = ReadHisData(cFileName, (uint)iFileID, (uint)StartDate, (uint)EndDate, (ushort)NSamples, (uint)NPeriod, (byte)ScanMode, (byte)VarID.Length, VarID, OutputBuffer);
-
-            return iRet;
+            return ReadHisData(cFileName, (uint)iFileID, (uint)StartDate, (uint)EndDate, (ushort)NSamples, (uint)NPeriod, (byte)ScanMode, (byte)VarID.Length, VarID, OutputBuffer);
         }
     }
 }
