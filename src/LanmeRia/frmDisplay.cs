@@ -1147,9 +1147,8 @@ namespace LanmeRia
 
 		public static Bitmap AdjustBrightness(Bitmap Image, int Value)
 		{
-			Bitmap TempBitmap = Image; 
-			float FinalValue = (float)(100 - Value) / 100f;
-			Bitmap NewBitmap = new Bitmap(TempBitmap.Width, TempBitmap.Height); 
+			float FinalValue = (100 - Value) / 100f;
+			Bitmap NewBitmap = new Bitmap(Image.Width, Image.Height); 
 			Graphics NewGraphics = Graphics.FromImage(NewBitmap); 
 
 			float[][] FloatColorMatrix ={ 
@@ -1164,7 +1163,7 @@ namespace LanmeRia
 
 			Attributes.SetColorMatrix(NewColorMatrix); 
 			
-			NewGraphics.DrawImage(TempBitmap, new Rectangle(0, 0, TempBitmap.Width, TempBitmap.Height), 0, 0, TempBitmap.Width, TempBitmap.Height, GraphicsUnit.Pixel, Attributes);
+			NewGraphics.DrawImage(Image, new Rectangle(0, 0, Image.Width, Image.Height), 0, 0, Image.Width, Image.Height, GraphicsUnit.Pixel, Attributes);
 			Attributes.Dispose(); NewGraphics.Dispose(); 
 			return NewBitmap; 
 		}
@@ -2015,13 +2014,14 @@ namespace LanmeRia
 
 				if (iPort != 0)
 				{
+					string url="http://127.0.0.1:"+iPort;
 					try
 					{
-						System.Diagnostics.Process.Start("http://127.0.0.1:"+iPort);
+						System.Diagnostics.Process.Start(url);
 					}
 					catch
 					{
-						System.Diagnostics.Process.Start("xdg-open","http://127.0.0.1:"+iPort);
+						System.Diagnostics.Process.Start("xdg-open",url);
 					}
 				}
 				else
